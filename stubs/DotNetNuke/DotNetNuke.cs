@@ -252,7 +252,7 @@ namespace DotNetNuke.Entities.Modules
 
         public string EditUrl()
         {
-            return Globals.NavigateURL() + "?ctl=Edit";
+            return Globals.NavigateURL() + "?ctl=Edit&mid=" + ModuleId;
         }
 
         public int GetNextActionID()
