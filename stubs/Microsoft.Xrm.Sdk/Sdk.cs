@@ -54,7 +54,7 @@ namespace Microsoft.Xrm.Sdk
 namespace Microsoft.Xrm.Sdk.Metadata
 {
     [Flags]
-    public enum EntityFilters { Default = 1, Entity = 1, Attributes = 2, Privileges = 4, Relationships = 8, All = 15 }
+    public enum EntityFilters { Entity = 1 }
 
     public enum OwnershipTypes { None = 0, UserOwned = 1, TeamOwned = 2, BusinessOwned = 4, OrganizationOwned = 8, BusinessParented = 16 }
 
@@ -88,7 +88,7 @@ namespace Microsoft.Xrm.Sdk.Messages
 
 namespace Microsoft.Xrm.Sdk.Discovery
 {
-    public enum EndpointType { OrganizationService, OrganizationDataService, WebApplication }
+    public enum EndpointType { OrganizationService }
 
     public class EndpointCollection : Dictionary<EndpointType, string> { }
 
