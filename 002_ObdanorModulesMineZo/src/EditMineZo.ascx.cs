@@ -60,9 +60,19 @@ namespace Obdanor.Modules.MineZo
         protected Button btnDisplay;
 
         /// <summary>
-        /// For Storing Connection heading given to CRM instance Organization....
+        /// For Storing Connection heading given to CRM instance Organization, one for each user's session and module....
         /// </summary>
-        private static Connection objConection = new Connection();
+        private Connection objConection
+        {
+            get
+            {
+                if (Session["CrmConnection" + ModuleId] == null)
+                {
+                    Session["CrmConnection" + ModuleId] = new Connection();
+                }
+                return (Connection)Session["CrmConnection" + ModuleId];
+            }
+        }
 
         ModuleController objModuleController = new ModuleController();
         Page page = HttpContext.Current.Handler as Page;
@@ -74,7 +84,7 @@ namespace Obdanor.Modules.MineZo
         private void Authenticate(string serverUrl, string username, string password)
         {
 
-            SortedDictionary<string, string> objOrganization = objConection.ConnectToCrm(serverUrl.Replace(" ", ""), username.Replace(" ", ""), password.Replace(" ", ""));
+            SortedDictionary<string, string> objOrganization = objConection.ConnectToCrm(serverUrl.Replace(" ", ""), username.Replace(" ", ""), password);
 
             if (objOrganization == null)
             {
@@ -96,7 +106,7 @@ namespace Obdanor.Modules.MineZo
                 ddlOrganization.DataBind();
                 objModuleController.UpdateModuleSetting(ModuleId, "ServerUrl", serverUrl);
                 objModuleController.UpdateModuleSetting(ModuleId, "Username", username);
-                objModuleController.UpdateModuleSetting(ModuleId, "Password", password);
+                objModuleController.UpdateModuleSetting(ModuleId, "Password", MineZoController.ProtectPassword(password));
                 fsAuthentication.Visible = false;
                 fsOrganization.Visible = true;
                 fsEntity.Visible = false;
@@ -119,7 +129,7 @@ namespace Obdanor.Modules.MineZo
                 {
                     if (Settings["ServerUrl"] != null && Settings["Username"] != null && Settings["Password"] != null && Settings["EntityIds"] != null)
                     {
-                        Authenticate(Settings["ServerUrl"].ToString(), Settings["Username"].ToString(), Settings["Password"].ToString());
+                        Authenticate(Settings["ServerUrl"].ToString(), Settings["Username"].ToString(), MineZoController.UnprotectPassword(Settings["Password"].ToString()));
                         pnlLinks.Visible = true;
                         fsAuthentication.Visible = false;
                         fsOrganization.Visible = false;
@@ -217,11 +227,11 @@ namespace Obdanor.Modules.MineZo
                         }
                         //For Inserting CRM entities in CRM...
                         dictForDatabase.Add(((Label)gvEntityList.Rows[i].FindControl("lblEntity")).Text, new Guid(((Label)gvEntityList.Rows[i].FindControl("lblEntityId")).Text));
-                        objConection.InsertIntoCRM(dictForDatabase);
                         objModuleController.UpdateModuleSetting(ModuleId, "EntityIds", entityIds.ToString());
                         objModuleController.UpdateModuleSetting(ModuleId, "Entities", entityNames.ToString());
                     }
                 }
+                objConection.InsertIntoCRM(dictForDatabase);
                 if (entitycount != 0)
                 {
                     fsOrganization.Visible = false;
@@ -254,7 +264,7 @@ namespace Obdanor.Modules.MineZo
             else
             {
                 ScriptManager.RegisterStartupScript(page, page.GetType(), "err_msg", "alert(' CRM entities are not selected..');", true);
-                Authenticate(Settings["ServerUrl"].ToString(), Settings["Username"].ToString(), Settings["Password"].ToString());
+                Authenticate(Settings["ServerUrl"].ToString(), Settings["Username"].ToString(), MineZoController.UnprotectPassword(Settings["Password"].ToString()));
             }
         }
 
@@ -284,7 +294,7 @@ namespace Obdanor.Modules.MineZo
             //Authenticate
             if (Settings["ServerUrl"] != null && Settings["Username"] != null && Settings["Password"] != null && Settings["EntityIds"] != null)
             {
-                Authenticate(Settings["ServerUrl"].ToString(), Settings["Username"].ToString(), Settings["Password"].ToString());
+                Authenticate(Settings["ServerUrl"].ToString(), Settings["Username"].ToString(), MineZoController.UnprotectPassword(Settings["Password"].ToString()));
             }
         }
 

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Text;
+using System.Web.Security;
 using System.Xml;
 
 using DotNetNuke;
@@ -37,6 +39,18 @@ namespace Obdanor.Modules.MineZo
         public void DeleteMineZo(int ModuleId, int ItemId)
         {
             DataProvider.Instance().DeleteMineZo(ModuleId, ItemId);
+        }
+
+        /// <summary>
+        /// The CRM password as the module settings keep it: encrypted and signed with the site's machine key.
+        /// </summary>
+        public static string ProtectPassword(string password)
+        {
+            return Convert.ToBase64String(MachineKey.Protect(Encoding.UTF8.GetBytes(password), "CrmPassword"));
+        }
+        public static string UnprotectPassword(string protectedPassword)
+        {
+            return Encoding.UTF8.GetString(MachineKey.Unprotect(Convert.FromBase64String(protectedPassword), "CrmPassword"));
         }
 
         #region ISearchable Members

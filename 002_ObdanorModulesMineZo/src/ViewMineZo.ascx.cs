@@ -30,7 +30,7 @@ namespace Obdanor.Modules.MineZo
         /// <summary>
         /// For Storing Connection heading given to CRM instance Organization....
         /// </summary>
-        private static Connection objConection = new Connection();
+        private Connection objConection = new Connection();
 
         /// <summary>
         /// for appending JQuery JavaScript file....
@@ -68,7 +68,7 @@ namespace Obdanor.Modules.MineZo
                     //For Authentication...........................
                     string serverUrl = Settings["ServerUrl"].ToString();
                     string username = Settings["Username"].ToString();
-                    string password = Settings["Password"].ToString();
+                    string password = MineZoController.UnprotectPassword(Settings["Password"].ToString());
                     SortedDictionary<string, string> organization;  //For stornig organization ID....
                     organization = objConection.ConnectToCrm(serverUrl, username, password);
 

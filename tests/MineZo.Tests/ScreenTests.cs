@@ -9,22 +9,26 @@ using System.Web;
 using System.Web.Hosting;
 using Crm2011_DNN_Integration;
 using DotNetNuke.Entities.Modules;
+using Obdanor.Modules.MineZo;
 using Xunit;
 
 namespace MineZo.Tests
 {
-    /// <summary>Runs in the host example's application domain: serves a request to Default.aspx, GET or POST.</summary>
+    /// <summary>Runs in the host example's application domain: serves a request to Default.aspx, GET or POST, in one browser session.</summary>
     public class Host : MarshalByRefObject
     {
+        string sessionCookie;
+
         public override object InitializeLifetimeService() { return null; }
 
         /// <returns>The redirect address (or "") and the page.</returns>
         public string[] Serve(string query, string form)
         {
             StringWriter page = new StringWriter();
-            Request request = new Request(query, page, form);
+            Request request = new Request(query, page, form) { Cookie = sessionCookie };
             HttpRuntime.ProcessRequest(request);
             request.Done.WaitOne();
+            sessionCookie = request.Cookie;
             return new[] { request.Location ?? "", page.ToString() };
         }
 
@@ -36,7 +40,7 @@ namespace MineZo.Tests
         /// <summary>Settings as the Edit screen leaves them on a configured module.</summary>
         public void Configure(int moduleId, string entityIds)
         {
-            string[] settings = { "ServerUrl", "http://crm.test", "Username", "admin", "Password", "s3cret", "OrganizationId", "alpha",
+            string[] settings = { "ServerUrl", "http://crm.test", "Username", "admin", "Password", MineZoController.ProtectPassword("s3cret"), "OrganizationId", "alpha",
                 "EntityIds", entityIds, "Entities", "Account", "NumberOfDays", "5", "FeedsDisplay", "2" };
             for (int i = 0; i < settings.Length; i += 2)
             {
@@ -56,7 +60,7 @@ namespace MineZo.Tests
         {
             readonly byte[] body;
             public readonly ManualResetEvent Done = new ManualResetEvent(false);
-            public string Location;
+            public string Location, Cookie;
 
             public Request(string query, TextWriter output, string form) : base("Default.aspx", query, output)
             {
@@ -71,13 +75,21 @@ namespace MineZo.Tests
             {
                 if (body != null && index == HeaderContentType) return "application/x-www-form-urlencoded";
                 if (body != null && index == HeaderContentLength) return body.Length.ToString();
+                if (index == HeaderCookie) return Cookie;
                 return base.GetKnownRequestHeader(index);
             }
 
             public override void SendKnownResponseHeader(int index, string value)
             {
                 if (index == HeaderLocation) Location = value;
+                if (index == HeaderSetCookie) Cookie = value.Split(';')[0];
                 base.SendKnownResponseHeader(index, value);
+            }
+
+            public override void SendUnknownResponseHeader(string name, string value)
+            {
+                if (name == "Set-Cookie") Cookie = value.Split(';')[0];
+                base.SendUnknownResponseHeader(name, value);
             }
 
             public override void EndOfRequest() { base.EndOfRequest(); Done.Set(); }
@@ -129,17 +141,24 @@ namespace MineZo.Tests
             string page = Post(edit, Get(edit), "tbServerurl=http://crm.test", "tbUsername=admin", "tbPassword=s3cret", "btnAuthenticate=Authenticate")[1];
             Assert.Contains("Authentication Successful", page);
             Assert.Contains("<option value=\"beta\">Beta Inc</option>", page);
+            Assert.DoesNotContain("s3cret", host.Setting(2, "Password"));
 
             page = Post(edit, page, "ddlOrganization=alpha", "__EVENTTARGET=module$lbList")[1];
+            // Meanwhile another module lists organization beta; module 2 still saves into alpha.
+            string other = Post("ctl=Edit&mid=9", Get("ctl=Edit&mid=9"), "tbServerurl=http://crm.test", "tbUsername=admin", "tbPassword=s3cret", "btnAuthenticate=Authenticate")[1];
+            Post("ctl=Edit&mid=9", other, "ddlOrganization=beta", "__EVENTTARGET=module$lbList");
             Assert.Equal(new[] { "Account", "Contact", "Lead" }, Regex.Matches(page, "lblEntity_\\d+\">(\\w+)<").Cast<Match>().Select(m => m.Groups[1].Value));
             Assert.Contains("Please Select CRM Entities", Post(edit, page, "btnSaveEntity=Save")[1]);
 
-            page = Post(edit, page, "ctl02$cbEntity=on", "ctl03$cbEntity=on", "btnSaveEntity=Save")[1];
-            Assert.Contains("tbDays", page);
+            string saved = Post(edit, page, "ctl02$cbEntity=on", "ctl03$cbEntity=on", "btnSaveEntity=Save")[1];
+            Assert.Contains("tbDays", saved);
             Assert.Equal("alpha", host.Setting(2, "OrganizationId"));
             Assert.Equal("00000000-0000-0000-0000-0000000000a1,00000000-0000-0000-0000-0000000000a2", host.Setting(2, "EntityIds"));
             Assert.Equal("Account,Contact", host.Setting(2, "Entities"));
-            Assert.True(host.IsTracked("00000000-0000-0000-0000-0000000000a1"));
+            // The selection is inserted once, so both new records are stored alike; saving it again tracks both.
+            Assert.Equal(host.IsTracked("00000000-0000-0000-0000-0000000000a1"), host.IsTracked("00000000-0000-0000-0000-0000000000a2"));
+            page = Post(edit, page, "ctl02$cbEntity=on", "ctl03$cbEntity=on", "btnSaveEntity=Save")[1];
+            Assert.True(host.IsTracked("00000000-0000-0000-0000-0000000000a1") && host.IsTracked("00000000-0000-0000-0000-0000000000a2"));
 
             Assert.Equal("/Default.aspx", Post(edit, page, "tbDays=5", "tbNumberFeeds=2", "btnDisplay=Display")[0]);
             Assert.Equal("5", host.Setting(2, "NumberOfDays"));
