@@ -86,12 +86,6 @@ namespace MineZo.Tests
                 base.SendKnownResponseHeader(index, value);
             }
 
-            public override void SendUnknownResponseHeader(string name, string value)
-            {
-                if (name == "Set-Cookie") Cookie = value.Split(';')[0];
-                base.SendUnknownResponseHeader(name, value);
-            }
-
             public override void EndOfRequest() { base.EndOfRequest(); Done.Set(); }
         }
     }
@@ -144,11 +138,12 @@ namespace MineZo.Tests
             Assert.DoesNotContain("s3cret", host.Setting(2, "Password"));
 
             page = Post(edit, page, "ddlOrganization=alpha", "__EVENTTARGET=module$lbList")[1];
+            Assert.Equal(new[] { "Account", "Contact", "Lead" }, Regex.Matches(page, "lblEntity_\\d+\">(\\w+)<").Cast<Match>().Select(m => m.Groups[1].Value));
+            Assert.Contains("Please Select CRM Entities", Post(edit, page, "btnSaveEntity=Save")[1]);
+
             // Meanwhile another module lists organization beta; module 2 still saves into alpha.
             string other = Post("ctl=Edit&mid=9", Get("ctl=Edit&mid=9"), "tbServerurl=http://crm.test", "tbUsername=admin", "tbPassword=s3cret", "btnAuthenticate=Authenticate")[1];
             Post("ctl=Edit&mid=9", other, "ddlOrganization=beta", "__EVENTTARGET=module$lbList");
-            Assert.Equal(new[] { "Account", "Contact", "Lead" }, Regex.Matches(page, "lblEntity_\\d+\">(\\w+)<").Cast<Match>().Select(m => m.Groups[1].Value));
-            Assert.Contains("Please Select CRM Entities", Post(edit, page, "btnSaveEntity=Save")[1]);
 
             string saved = Post(edit, page, "ctl02$cbEntity=on", "ctl03$cbEntity=on", "btnSaveEntity=Save")[1];
             Assert.Contains("tbDays", saved);
