@@ -62,7 +62,7 @@ namespace Obdanor.Modules.MineZo
         /// <summary>
         /// For Storing Connection heading given to CRM instance Organization, one for each user's session and module....
         /// </summary>
-        private Connection objConection
+        private Connection objConnection
         {
             get
             {
@@ -84,7 +84,7 @@ namespace Obdanor.Modules.MineZo
         private void Authenticate(string serverUrl, string username, string password)
         {
 
-            SortedDictionary<string, string> objOrganization = objConection.ConnectToCrm(serverUrl.Replace(" ", ""), username.Replace(" ", ""), password);
+            SortedDictionary<string, string> objOrganization = objConnection.ConnectToCrm(serverUrl.Replace(" ", ""), username.Replace(" ", ""), password);
 
             if (objOrganization == null)
             {
@@ -179,8 +179,8 @@ namespace Obdanor.Modules.MineZo
             try
             {
                 string organization = ddlOrganization.SelectedValue;   //For storing CRM organization ...............................
-                objConection.InitializeOrganizationService(ddlOrganization.SelectedValue);  //For Initializing CRM organization using organization name.
-                SortedDictionary<string, Guid> entitiesList = objConection.GetEntities(organization);  //For getting CRM entities on a CRM organization.
+                objConnection.InitializeOrganizationService(ddlOrganization.SelectedValue);  //For Initializing CRM organization using organization name.
+                SortedDictionary<string, Guid> entitiesList = objConnection.GetEntities(organization);  //For getting CRM entities on a CRM organization.
                 gvEntityList.DataSource = entitiesList;
                 gvEntityList.DataBind();
                 objModuleController.UpdateModuleSetting(ModuleId, "OrganizationId", ddlOrganization.SelectedValue);
@@ -231,7 +231,7 @@ namespace Obdanor.Modules.MineZo
                         objModuleController.UpdateModuleSetting(ModuleId, "Entities", entityNames.ToString());
                     }
                 }
-                objConection.InsertIntoCRM(dictForDatabase);
+                objConnection.InsertIntoCRM(dictForDatabase);
                 if (entitycount != 0)
                 {
                     fsOrganization.Visible = false;
