@@ -103,12 +103,12 @@ namespace Obdanor.Modules.MineZo
 
         public override IDataReader GetMineZos(int ModuleId)
         {
-            return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("GetMineZos"), ModuleId);
+            return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("GetMineZos"), ModuleId);
         }
 
         public override IDataReader GetMineZo(int ModuleId, int ItemId)
         {
-            return (IDataReader)SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("GetMineZo"), ModuleId, ItemId);
+            return SqlHelper.ExecuteReader(ConnectionString, GetFullyQualifiedName("GetMineZo"), ModuleId, ItemId);
         }
 
         public override void AddMineZo(int ModuleId, string Content, int UserId)

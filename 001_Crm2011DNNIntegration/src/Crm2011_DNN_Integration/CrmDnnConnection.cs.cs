@@ -57,11 +57,8 @@ namespace Crm2011_DNN_Integration
                 adCredentials.UserName.UserName = username;
                 adCredentials.UserName.Password = password;
 
-                //Creating device credentials.
-                ClientCredentials deviceCredentials = new ClientCredentials();
-                // The device credentials are loaded or registered here and replace the empty
-                // object created on the line above.
-                deviceCredentials = GetDeviceCredentials();
+                //Creating device credentials: loaded, or registered on first use.
+                ClientCredentials deviceCredentials = GetDeviceCredentials();
 
                 // The proxy is kept in a field because InitializeOrganizationService reuses it and
                 // its credentials. ConnectToCrm must therefore succeed before GetEntities is
@@ -217,8 +214,7 @@ namespace Crm2011_DNN_Integration
             try
             {
                 // List contains the guid's of all entities present in CRM custom entity.
-                List<string> presentEntityIds = new List<string>();
-                presentEntityIds = GetRecords();
+                List<string> presentEntityIds = GetRecords();
 
                 // CRM custom entity :new_dnn_selected_entity
                 Entity dnn_selectedEntity = new Entity("new_dnn_selected_entity");
@@ -423,9 +419,7 @@ namespace Crm2011_DNN_Integration
                     // throws. The two id fields must hold Guid strings.
                     feed.RecordId = new Guid(entity.Attributes["new_entitiesid"].ToString());
                     feed.EntityId = new Guid(entity.Attributes["new_entityid"].ToString());
-                    DateTime time = (DateTime)entity.Attributes["createdon"];
-                    DateTime timefeed = time.ToLocalTime();
-                    feed.Timestamp = timefeed;
+                    feed.Timestamp = ((DateTime)entity.Attributes["createdon"]).ToLocalTime();
                     feed.Feed = entity.Attributes["new_description"].ToString();
                     feed.Name = entity.Attributes["new_name"].ToString();
                     feed.EntityName = entity.Attributes["new_entityname"].ToString();
